@@ -279,6 +279,11 @@ public class AdManager : MonoBehaviour
         {
             requestRewardedAdRoutine = StartCoroutine(RequestRewardedAdRoutine());
         }
+
+        gamePlaying = true;
+        if (waitForBannerRoutine != null)
+            StopCoroutine(waitForBannerRoutine);
+        waitForBannerRoutine = StartCoroutine(WaitForShowingBanner());
     }
 
     void GameManager_OnGameEnd()

@@ -26,6 +26,8 @@ public class Hammer : MonoBehaviour
 				return;
 			collidedHuman.hammerCollider.SetActive(false);
 			ownerHuman.GainScore(collidedHuman.hammerSize,true,true);
+			pieceDirection = collidedHuman.transform.position - transform.position;
+			collidedHuman.DivideIntoPieces(pieceDirection.normalized);
 			collidedHuman.Die(ownerHuman.transform.position, ownerHuman.name);
 		}
 		else if (other.CompareTag("Diglet") && other.gameObject.GetComponent<Diglet>())

@@ -19,8 +19,8 @@ namespace Spine.Unity {
         }
     }
 
-    /// <summary>The skeleton and state one component built. A copy made by Instantiate shares
-    /// the field until it wakes, so the owner tells whose they are.</summary>
+    /// <summary>The skeleton and state one component built. A copy made by Instantiate gets the
+    /// original's field too, so the owner tells whose they are and the copy builds its own.</summary>
     internal sealed class SkeletonInstance {
         internal readonly object owner;
         internal readonly Skeleton skeleton;
@@ -55,6 +55,10 @@ namespace Spine.Unity {
 
         /// <summary>The name of track 0's current animation, or null.</summary>
         public string AnimationName => state?.GetCurrent(0)?.Animation.name;
+
+        private void Awake() {
+            _ = Built;
+        }
 
         private void Update() {
             state?.Update(Time.deltaTime * timeScale);

@@ -76,6 +76,9 @@ namespace UnityEngine {
             foreach (var go in objects.ToArray()) if (go.transform.parentTransform == null) DestroyObject(go);
             objects.Clear(); behaviours.Clear(); pendingStart.Clear(); endOfFrame.Clear(); delayedDestroy.Clear();
             Exceptions.Clear();
+            Application.OpenedUrls.Clear();
+            AndroidJavaObject.Toasts.Clear();
+            Social.Scores.Clear();
             QuitRequested = false;
             loadDepth = 0;
             Time.Reset();
@@ -124,7 +127,7 @@ namespace UnityEngine {
         /// <summary>A serialized list, array or string left null is made empty, as the serializer does.</summary>
         static void FillSerializedFields(Component c) {
             foreach (var f in Object.AllFields(c.GetType())) {
-                if (f.IsStatic || f.IsInitOnly || f.IsNotSerialized) continue;
+                if (f.IsStatic || f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute))) continue;
                 if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
                 if (f.GetValue(c) != null) continue;
                 Type t = f.FieldType;

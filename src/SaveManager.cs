@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Text.Json;
 using UnityEngine;
 
@@ -22,26 +21,11 @@ public class SaveManager : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// A missing or unreadable save gives a new state (first play, nothing equipped, no skins).
+	/// A missing save gives a new state (first play, nothing equipped, no skins).
 	/// </summary>
 	public void Load () {
 		string saved = PlayerPrefs.GetString (SAVE_KEY);
-		state = null;
-
-		if (!string.IsNullOrEmpty (saved)) {
-			try {
-				state = JsonSerializer.Deserialize<SaveState> (saved, jsonOptions);
-			} catch (JsonException e) {
-				Debug.LogWarning ("Save could not be read, starting a new one: " + e.Message);
-			}
-		}
-
-		if (state == null) {
-			state = new SaveState ();
-		}
-		if (state.skinsStatus == null) {
-			state.skinsStatus = new List<SaveState.SkinStatus> ();
-		}
+		state = string.IsNullOrEmpty (saved) ? new SaveState () : JsonSerializer.Deserialize<SaveState> (saved, jsonOptions);
 	}
 
 	public void Save () {

@@ -97,7 +97,7 @@ namespace UnityEngine {
 
         internal static void ComponentAdded(Component c) {
             FillSerializedFields(c);
-            if (c is Collider2D col) Physics2D.colliders.Add(col);
+            if (c is Collider2D col) Physics2D.Register(col);
             if (c is Rigidbody2D rb) Physics2D.bodies.Add(rb);
             if (c is Behaviour b) {
                 behaviours.Add(b);
@@ -111,7 +111,7 @@ namespace UnityEngine {
             foreach (var go in all) {
                 Created(go);
                 foreach (var c in go.components) {
-                    if (c is Collider2D col) Physics2D.colliders.Add(col);
+                    if (c is Collider2D col) Physics2D.Register(col);
                     if (c is Rigidbody2D rb) Physics2D.bodies.Add(rb);
                     if (c is Behaviour b) behaviours.Add(b);
                 }

@@ -33,6 +33,7 @@ namespace UnityEngine {
 
     public abstract class Collider2D : Behaviour {
         public bool isTrigger;
+        internal int physicsId;
         public Vector2 offset;
         public Vector2 size = Vector2.one;
 
@@ -73,6 +74,10 @@ namespace UnityEngine {
         internal static readonly List<Collider2D> colliders = new List<Collider2D>();
         internal static readonly List<Rigidbody2D> bodies = new List<Rigidbody2D>();
         static HashSet<(Collider2D, Collider2D)> touching = new HashSet<(Collider2D, Collider2D)>();
+        static int nextId;
+
+        /// <summary>Ids follow creation, so pairs and their messages keep one order from run to run.</summary>
+        internal static void Register(Collider2D c) { c.physicsId = ++nextId; colliders.Add(c); }
 
         internal static void Forget(GameObject go) { touching.RemoveWhere(p => p.Item1.gameObject == go || p.Item2.gameObject == go); }
         internal static void Forget(Collider2D c) { touching.RemoveWhere(p => ReferenceEquals(p.Item1, c) || ReferenceEquals(p.Item2, c)); }
@@ -114,7 +119,7 @@ namespace UnityEngine {
                     if (a.y0 > b.y1 || b.y0 > a.y1) continue;
                     if (a.rb == null && b.rb == null) continue;
                     if (a.rb != null && ReferenceEquals(a.rb, b.rb)) continue;
-                    var key = a.c.GetHashCode() < b.c.GetHashCode() ? (a.c, b.c) : (b.c, a.c);
+                    var key = a.c.physicsId < b.c.physicsId ? (a.c, b.c) : (b.c, a.c);
                     now.Add(key);
                     if (!touching.Contains(key)) entered.Add(key);
                 }

@@ -76,19 +76,16 @@ public class UIManager : MonoBehaviour {
 
 	/// <summary>
 	/// Hides the current panel and shows the one on top of the history. A popup entry is shown over
-	/// the nearest full panel below it in the history. An empty history leaves no current panel.
+	/// the nearest full panel below it in the history. With an empty history there is nothing to
+	/// return to, and the current panel stays.
 	/// </summary>
 	public void ReturnToPreviousPanel () {
-		if (currentPanel != null) {
-			currentPanel.gameObject.SetActive (false);
+		if (previousPanels.Count == 0) {
+			return;
 		}
 
-		if (previousPanels.Count == 0) {
-			if (currentPanel != null) {
-				lastPanelType = currentPanel.panelType;
-			}
-			currentPanel = null;
-			return;
+		if (currentPanel != null) {
+			currentPanel.gameObject.SetActive (false);
 		}
 
 		var entry = previousPanels [previousPanels.Count - 1];

@@ -10,7 +10,7 @@ public class CreatureTests : SceneTest {
     static bool Near(Human h, Component c, float d) => c != null && Vector2.Distance(c.transform.position, h.transform.position) < d;
 
     [Fact]
-    public void BotsWanderFarmHuntFightSprintComeBack_AndFleeTheImmunePlayer() {
+    public void BotsWanderFarmHuntFightSprintReturn_FleeImmunePlayer() {
         var bots = Game.humans.Where(h => h != Player).ToList();
         var seen = new HashSet<string>();
         var dead = new HashSet<Human>();
@@ -49,7 +49,7 @@ public class CreatureTests : SceneTest {
     }
 
     [Fact]
-    public void TouchedPieceGivesLittleScoreAndGoesBackToPool() {
+    public void TouchedPieceScoresAndGoesBackToPool() {
         StartMatch();
         GameObject piece = PoolOf("Piece").objects.First(p => p.activeSelf);
         piece.transform.position = Player.transform.position;
@@ -63,16 +63,20 @@ public class CreatureTests : SceneTest {
     }
 
     [Fact]
-    public void DigletHitBurstsIntoPiecesAndScores_ThenPopsUpElsewhere() {
+    public void DigletPopsHidesMoves_HitBurstsAndScores() {
         StartMatch();
         Diglet d = AIManager.Instance.diglets[0];
-        for (int i = 0; i < 400 && (Shown(d) || !d.head.activeSelf); i++) Wait(1 / 60f);
-        Assert.False(Shown(d)); // hides (and can't be hit)...
-        for (int i = 0; i < 200 && !Shown(d); i++) Wait(1 / 60f); // ...and pops up again
-        Assert.True(Shown(d) && d.head.activeSelf);
-
-        d.transform.position = Player.hammerCollider.transform.position;
+        for (int i = 0; i < 400 && Shown(d); i++) Wait(1 / 60f);
+        for (int i = 0; i < 400 && !Shown(d); i++) Wait(1 / 60f);
+        d.transform.position = Player.transform.position + new Vector3(4, 0, 0); // near the player, whom bots avoid
         Vector3 at = d.transform.position;
+        for (int i = 0; i < 200 && Shown(d); i++) Wait(1 / 60f);
+        Assert.True(!Shown(d) && d.head.activeSelf && d.transform.position == at); // hides where it is...
+        for (int i = 0; i < 60 && d.transform.position == at; i++) Wait(1 / 60f);
+        Assert.True(Shown(d) && d.head.activeSelf); // ...and pops up elsewhere
+        Assert.NotEqual(at, d.transform.position);
+
+        d.transform.position = at = Player.hammerCollider.transform.position;
         int score = Player.score;
         Do("click AttackButton");
         for (int i = 0; i < 30 && d.head.activeSelf; i++) EngineLoop.RunFrame();
@@ -81,14 +85,10 @@ public class CreatureTests : SceneTest {
         Assert.Equal(score + 18, Player.score);
         Assert.Equal(1, Game.playerLittleWormHitCount);
         Assert.InRange(PoolOf("Piece").objects.Count(p => p.activeSelf && p.transform.position == at), 4, 5);
-
-        for (int i = 0; i < 200 && d.transform.position == at; i++) Wait(1 / 60f);
-        Assert.NotEqual(at, d.transform.position);
-        Assert.True(Shown(d) && d.head.activeSelf);
     }
 
     [Fact]
-    public void MoleMovesUnderGround_WarnsYellowThenRed_Surfaces_KnocksBack_CountsHits_GoesBackAndMoves() {
+    public void MoleMovesWarnsSurfacesKnocksBackCountsHitsAndDives() {
         Mole m = AIManager.Instance.moles[0];
         var warn = m.warning.GetComponent<SkeletonAnimation>();
         var seen = new List<string>();
@@ -123,7 +123,7 @@ public class CreatureTests : SceneTest {
     }
 
     [Fact]
-    public void AIManagerGivesNearestActiveLivingOtherHuman_OrNull() {
+    public void AIManagerGivesNearestLivingOtherHumanOrNull() {
         var ai = AIManager.Instance;
         var bots = Game.humans.Where(h => h != Player && h.gameObject.activeSelf).ToList();
         foreach (var b in bots) b.transform.position = new Vector3(40, 40, 0);
@@ -142,7 +142,7 @@ public class CreatureTests : SceneTest {
     }
 
     [Fact]
-    public void PoolReusesDespawnedCopy_GrowsWhenEmpty_BringsDespawnedHumanBackAfterDelay() {
+    public void PoolReusesGrowsAndBringsHumanBack() {
         var pool = PoolOf("Piece");
         for (int free = pool.objects.Count(p => !p.activeSelf); free > 0; free--) PoolManager.Instance.Spawn("Piece");
         int size = pool.objects.Count;

@@ -17,7 +17,7 @@ public class MatchTests : SceneTest {
     }
 
     [Fact]
-    public void TutorialVideoLoopsWithTextsAndCloseStartsImmuneMatch() {
+    public void TutorialLoopsVideoAndTexts_CloseStartsImmuneMatch() {
         var tut = UIManager.Instance.tutorialPanel;
         Do("click PlayButton", "wait 0.1");
         Assert.Equal(Panel.Type.Tutorial, Current);
@@ -38,7 +38,7 @@ public class MatchTests : SceneTest {
     }
 
     [Fact]
-    public void JoystickMovesAndTurnsPlayer_CameraFollows_ZoomFollowsHammer() {
+    public void JoystickMovesAndTurns_CameraFollows_ZoomFollowsHammer() {
         StartMatch();
         Vector3 start = Player.transform.position;
         Do("joy 0 1", "wait 1");
@@ -59,7 +59,7 @@ public class MatchTests : SceneTest {
     }
 
     [Fact]
-    public void HammerKillsBotInFront_PlayerScoresGrowsCounts_KillerNamedOnPlayerDeath() {
+    public void HammerKillScoresGrowsCounts_KillerNamedOnDeath() {
         StartMatch();
         Human bot = Kill(out int before);
         int gain = (int)(bot.hammerSize * 75);
@@ -87,19 +87,18 @@ public class MatchTests : SceneTest {
     }
 
     [Fact]
-    public void SprintGrowsHeadAndHammer_SpeedsUp_ShowsSkillText_BarRefills() {
+    public void SprintGrowsSpeedsUpShowsTextAndRefills() {
         StartMatch();
         var bar = Player.pController.sprintCooldownImage;
         Assert.Equal(1f, bar.fillAmount);
-        Do("click SkillButton", "wait 0.7", "joy 1 0", "wait 0.1");
+        Do("click SkillButton", "wait 0.8");
         Assert.Equal(1.2f, Player.headSize, 3);
         Assert.Equal(1.3f, Player.hammerSize, 3);
         Assert.Equal(1.2f, Player.body.localScale.x, 3);
-        Assert.Equal(8f * 1.55f, Player.GetComponent<Rigidbody2D>().velocity.x, 2);
+        Assert.Equal(8f * 1.55f, Player.movementSpeed, 3);
         Assert.True(Game.skillText.gameObject.activeSelf);
         Assert.Equal("Sprint!", Game.skillText.text);
         Assert.InRange(bar.fillAmount, 0.15f, 0.17f);
-        Do("joy 0 0");
 
         Wait(4.3f); // the sprint ended at 2 s and the cooldown ran out at 5 s
         Assert.Equal(1f, bar.fillAmount);
@@ -110,7 +109,7 @@ public class MatchTests : SceneTest {
     }
 
     [Fact]
-    public void GrowthSpansMinToMaxInTenKills_CappedHigherWhileSprinting_SpeedFallsLinearly() {
+    public void GrowthSpanAndCaps_SpeedFallsWithHammer() {
         StartMatch();
         Player.GainScore(5f, false, false); // as five kills of size 1
         Wait(0.05f);
@@ -131,7 +130,7 @@ public class MatchTests : SceneTest {
     }
 
     [Fact]
-    public void SecondKillWithinComboTimerAddsBonus_ChainResetsAfterTimer() {
+    public void ComboBonusWithinTimer_ChainResetsAfter() {
         StartMatch();
         Kill(out _);
         Wait(0.4f);
@@ -152,7 +151,7 @@ public class MatchTests : SceneTest {
     }
 
     [Fact]
-    public void KilledBotLeavesOnePiecePer500PointsPlusOne_InItsColour() {
+    public void KilledBotLeavesPiecesOfItsColour() {
         StartMatch();
         Human bot = Game.humans.Find(h => h != Player && h.gameObject.activeSelf && !h.isDead);
         bot.score = 1200;

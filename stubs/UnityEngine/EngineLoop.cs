@@ -22,7 +22,6 @@ namespace UnityEngine {
         static readonly List<Behaviour> behaviours = new List<Behaviour>();
         static readonly List<Behaviour> pendingStart = new List<Behaviour>();
         static readonly List<Coroutine> endOfFrame = new List<Coroutine>();
-        static readonly List<(Object obj, double at)> delayedDestroy = new List<(Object, double)>();
         static int loadDepth, nextIndex;
 
         /// <summary>While a scene is being built, Awake and OnEnable wait until EndScene.</summary>
@@ -58,8 +57,6 @@ namespace UnityEngine {
             Each("OnGUI");
             GUI.EndFrame();
             ResumeCoroutines(true);
-            for (int i = delayedDestroy.Count - 1; i >= 0; i--)
-                if (delayedDestroy[i].at <= Time.timeAsDouble) { var o = delayedDestroy[i].obj; delayedDestroy.RemoveAt(i); DestroyObject(o); }
             Input.EndFrame();
         }
 
@@ -74,7 +71,7 @@ namespace UnityEngine {
         public static void Reset() {
             Guard(() => Resetting?.Invoke());
             foreach (var go in objects.ToArray()) if (go.transform.parentTransform == null) DestroyObject(go);
-            objects.Clear(); behaviours.Clear(); pendingStart.Clear(); endOfFrame.Clear(); delayedDestroy.Clear();
+            objects.Clear(); behaviours.Clear(); pendingStart.Clear(); endOfFrame.Clear();
             Exceptions.Clear();
             Application.OpenedUrls.Clear();
             AndroidJavaObject.Toasts.Clear();
@@ -87,11 +84,6 @@ namespace UnityEngine {
         }
 
         public static IEnumerable<GameObject> Objects => objects.ToArray();
-
-        internal static GameObject FindActive(string name) {
-            foreach (var go in objects) if (go.name == name && go.activeInHierarchy) return go;
-            return null;
-        }
 
         internal static void Created(GameObject go) { go.creationIndex = nextIndex++; objects.Add(go); }
 
@@ -179,8 +171,6 @@ namespace UnityEngine {
             if (loadDepth > 0 || !b.gameObject.activeInHierarchy) return;
             if (b.enabledField) Wake(b); else Sleep(b);
         }
-
-        internal static void DestroyLater(Object obj, float delay) { delayedDestroy.Add((obj, Time.timeAsDouble + delay)); }
 
         internal static void DestroyObject(Object obj) {
             if (obj is null || obj.destroyed) return;
@@ -366,7 +356,6 @@ namespace UnityEngine {
         public static float timeScale = 1f;
         public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static float time => (float)gameTime;
         public static double timeAsDouble => gameTime;
         public static float unscaledTime => (float)unscaled;
         public static float realtimeSinceStartup => (float)realtime;

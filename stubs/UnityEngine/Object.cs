@@ -24,9 +24,6 @@ namespace UnityEngine {
         public override string ToString() => name;
 
         public static void Destroy(Object obj) { EngineLoop.DestroyObject(obj); }
-        public static void Destroy(Object obj, float delay) {
-            if (delay <= 0f) Destroy(obj); else EngineLoop.DestroyLater(obj, delay);
-        }
 
         public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => Instantiate(original, (Vector3?)position, rotation);
@@ -100,7 +97,6 @@ namespace UnityEngine {
 
         public Transform transform { get; private set; }
         public GameObject gameObject => this;
-        public int layer;
 
         public GameObject() : this("New Game Object") { }
 
@@ -150,21 +146,6 @@ namespace UnityEngine {
             foreach (var c in components) if (type.IsInstanceOfType(c) && !c.destroyed) return c;
             return null;
         }
-        public T[] GetComponents<T>() {
-            var list = new List<T>();
-            foreach (var c in components) if (c is T t && !c.destroyed) list.Add(t);
-            return list.ToArray();
-        }
-        public T GetComponentInChildren<T>(bool includeInactive = false) {
-            if (!includeInactive && !activeInHierarchy) return default;
-            var own = GetComponent(typeof(T));
-            if (own != null) return (T)(object)own;
-            foreach (var child in transform.children) {
-                T found = child.gameObject.GetComponentInChildren<T>(includeInactive);
-                if (found != null) return found;
-            }
-            return default;
-        }
 
         /// <summary>Calls the named method on every behaviour of this object that has it, as clip events do.</summary>
         public void SendMessage(string methodName, object value = null) {
@@ -175,8 +156,6 @@ namespace UnityEngine {
                 EngineLoop.Guard(() => m.Invoke(c, m.GetParameters().Length == 0 ? null : new[] { value }));
             }
         }
-
-        public static GameObject Find(string name) => EngineLoop.FindActive(name);
     }
 
     public class Component : Object {
@@ -187,9 +166,6 @@ namespace UnityEngine {
         public bool CompareTag(string t) => gameObject.CompareTag(t);
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public Component GetComponent(Type type) => gameObject.GetComponent(type);
-        public T[] GetComponents<T>() => gameObject.GetComponents<T>();
-        public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
-        public void SendMessage(string methodName, object value = null) => gameObject.SendMessage(methodName, value);
         internal virtual void ResetEngineState() { }
     }
 
@@ -205,7 +181,6 @@ namespace UnityEngine {
                 EngineLoop.EnabledChanged(this);
             }
         }
-        public bool isActiveAndEnabled => enabledField && gameObject.activeInHierarchy;
         internal override void ResetEngineState() { awoken = started = enabledCalled = false; }
     }
 
@@ -231,11 +206,6 @@ namespace UnityEngine {
             foreach (var c in coroutines) c.done = true;
             coroutines.Clear();
         }
-        public void Invoke(string methodName, float time) { StartCoroutine(InvokeLater(methodName, time)); }
-        IEnumerator InvokeLater(string methodName, float time) {
-            yield return new WaitForSeconds(time);
-            GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(this, null);
-        }
         internal override void ResetEngineState() { base.ResetEngineState(); coroutines = new List<Coroutine>(); }
     }
 
@@ -250,7 +220,6 @@ namespace UnityEngine {
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
-        public Transform root => parentTransform == null ? this : parentTransform.root;
 
         public void SetParent(Transform p) { SetParent(p, true); }
         public void SetParent(Transform p, bool worldPositionStays) {
@@ -282,10 +251,7 @@ namespace UnityEngine {
             set { localRotation = parentTransform == null ? value : Quaternion.Inverse(parentTransform.rotation) * value; }
         }
         public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
-        public Vector3 localEulerAngles { get { return localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
         public Vector3 lossyScale => parentTransform == null ? localScale : Vector3.Scale(parentTransform.lossyScale, localScale);
-        public Vector3 up => rotation * Vector3.up;
-        public Vector3 right => rotation * Vector3.right;
 
         public Vector3 TransformPoint(Vector3 p) {
             Vector3 q = localPosition + localRotation * Vector3.Scale(localScale, p);
@@ -296,7 +262,6 @@ namespace UnityEngine {
             Vector3 r = Quaternion.Inverse(localRotation) * (local - localPosition);
             return new Vector3(Div(r.x, localScale.x), Div(r.y, localScale.y), Div(r.z, localScale.z));
         }
-        public void Translate(Vector3 v) { position = position + v; }
     }
 
     /// <summary>A UI transform: the anchored position is the local position's x and y.</summary>
@@ -304,12 +269,9 @@ namespace UnityEngine {
         public Vector2 sizeDelta;
         public Vector2 anchorMin = new Vector2(0.5f, 0.5f);
         public Vector2 anchorMax = new Vector2(0.5f, 0.5f);
-        public Vector2 pivot = new Vector2(0.5f, 0.5f);
-        public Vector2 offsetMin, offsetMax;
         public Vector2 anchoredPosition {
             get { return new Vector2(localPosition.x, localPosition.y); }
             set { localPosition = new Vector3(value.x, value.y, localPosition.z); }
         }
-        public Rect rect => new Rect(-sizeDelta.x * pivot.x, -sizeDelta.y * pivot.y, sizeDelta.x, sizeDelta.y);
     }
 }

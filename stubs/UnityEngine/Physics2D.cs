@@ -4,38 +4,30 @@ using System;
 using System.Collections.Generic;
 
 namespace UnityEngine {
-    public enum ForceMode2D { Force, Impulse }
-
     public class Rigidbody2D : Component {
         public Vector2 velocity;
         public float drag;
         public float mass = 1f;
-        public float gravityScale;
         public bool isKinematic;
         public bool simulated = true;
         internal Vector2 force;
         internal Vector2? moveTo;
 
         public Vector2 position { get { return transform.position; } set { transform.position = new Vector3(value.x, value.y, transform.position.z); } }
-        public void AddForce(Vector2 f, ForceMode2D mode = ForceMode2D.Force) {
-            if (mode == ForceMode2D.Impulse) velocity += f / mass; else force += f;
-        }
+        public void AddForce(Vector2 f) { force += f; }
         public void MovePosition(Vector2 p) { moveTo = p; }
     }
 
     public class Collision2D {
         public Collider2D collider { get; internal set; }
-        public Collider2D otherCollider { get; internal set; }
-        public Rigidbody2D rigidbody => collider.attachedRigidbody;
         public GameObject gameObject => collider.gameObject;
-        public Transform transform => collider.transform;
     }
 
     public abstract class Collider2D : Behaviour {
         public bool isTrigger;
         internal int physicsId;
         public Vector2 offset;
-        public Vector2 size = Vector2.one;
+        public Vector2 size = new Vector2(1, 1);
 
         public Rigidbody2D attachedRigidbody {
             get {
@@ -57,18 +49,11 @@ namespace UnityEngine {
                 minY = Math.Min(minY, w.y); maxY = Math.Max(maxY, w.y);
             }
         }
-        public bool OverlapPoint(Vector2 p) {
-            WorldBox(out float x0, out float y0, out float x1, out float y1);
-            return p.x >= x0 && p.x <= x1 && p.y >= y0 && p.y <= y1;
-        }
     }
 
     public class BoxCollider2D : Collider2D { }
 
-    public enum CapsuleDirection2D { Vertical, Horizontal }
-    public class CapsuleCollider2D : Collider2D {
-        public CapsuleDirection2D direction;
-    }
+    public class CapsuleCollider2D : Collider2D { }
 
     public static class Physics2D {
         internal static readonly List<Collider2D> colliders = new List<Collider2D>();
@@ -131,8 +116,8 @@ namespace UnityEngine {
                     Deliver(a, "OnTriggerEnter2D", b);
                     Deliver(b, "OnTriggerEnter2D", a);
                 } else {
-                    Deliver(a, "OnCollisionEnter2D", new Collision2D { collider = b, otherCollider = a });
-                    Deliver(b, "OnCollisionEnter2D", new Collision2D { collider = a, otherCollider = b });
+                    Deliver(a, "OnCollisionEnter2D", new Collision2D { collider = b });
+                    Deliver(b, "OnCollisionEnter2D", new Collision2D { collider = a });
                 }
             }
         }

@@ -8,7 +8,6 @@ using System.Collections.Generic;
 namespace UnityEngine {
     public class Camera : Behaviour {
         public float orthographicSize = 5f;
-        public bool orthographic = true;
         public float aspect => (float)Screen.width / Screen.height;
 
         public static Camera main {
@@ -55,7 +54,6 @@ namespace UnityEngine {
         public Font font;
         public int fontSize;
         public FontStyle fontStyle;
-        public TextAnchor anchor;
     }
 
     public struct CharacterInfo {
@@ -93,19 +91,7 @@ namespace UnityEngine {
             pixels = new Color[width * height];
         }
         public Color[] GetPixels() => (Color[])pixels.Clone();
-        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight) {
-            var block = new Color[blockWidth * blockHeight];
-            for (int j = 0; j < blockHeight; j++)
-                for (int i = 0; i < blockWidth; i++) block[j * blockWidth + i] = pixels[(y + j) * width + x + i];
-            return block;
-        }
-        public Color GetPixel(int x, int y) => pixels[y * width + x];
-        public void SetPixel(int x, int y, Color c) { pixels[y * width + x] = c; }
         public void SetPixels(Color[] colors) { Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length)); }
-        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors) {
-            for (int j = 0; j < blockHeight; j++)
-                for (int i = 0; i < blockWidth; i++) pixels[(y + j) * width + x + i] = colors[j * blockWidth + i];
-        }
         public void Apply() { }
     }
 
@@ -189,7 +175,6 @@ namespace UnityEngine {
         public void AddTransition(string from, string to, string parameter) {
             transitions.Add(new Transition { from = from, to = to, parameter = parameter });
         }
-        public string CurrentStateName => current?.name;
 
         public void Play(string stateName) {
             var s = states.Find(x => x.name == stateName);
@@ -199,7 +184,7 @@ namespace UnityEngine {
         public void SetTrigger(string name) { triggers.Add(name); }
         public void ResetTrigger(string name) { triggers.Remove(name); }
         public void SetBool(string name, bool value) { parameters[name] = value; }
-        public bool GetBool(string name) => parameters.TryGetValue(name, out bool v) && v;
+        bool GetBool(string name) => parameters.TryGetValue(name, out bool v) && v;
 
         void Enter(State s) { current = s; stateTime = 0f; endReached = false; }
 

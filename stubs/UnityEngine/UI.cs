@@ -11,16 +11,12 @@ namespace UnityEngine.Events {
     public class UnityEvent {
         readonly List<UnityAction> listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) { listeners.Add(call); }
-        public void RemoveListener(UnityAction call) { listeners.Remove(call); }
-        public void RemoveAllListeners() { listeners.Clear(); }
         public void Invoke() { foreach (var l in listeners.ToArray()) EngineLoop.Guard(() => l()); }
     }
 
     public class UnityEvent<T0> {
         readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) { listeners.Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { listeners.Remove(call); }
-        public void RemoveAllListeners() { listeners.Clear(); }
         public void Invoke(T0 arg) { foreach (var l in listeners.ToArray()) EngineLoop.Guard(() => l(arg)); }
     }
 }
@@ -53,9 +49,7 @@ namespace UnityEngine.UI {
         public Texture texture;
     }
 
-    public class Selectable : MonoBehaviour {
-        public bool interactable = true;
-    }
+    public class Selectable : MonoBehaviour { }
 
     public class Button : Selectable {
         public class ButtonClickedEvent : UnityEvent { }
@@ -68,16 +62,12 @@ namespace UnityEngine.UI {
         public SubmitEvent onEndEdit = new SubmitEvent();
     }
 
-    public class ScrollRect : MonoBehaviour {
-        public RectTransform content;
-    }
+    public class ScrollRect : MonoBehaviour { }
 }
 
 namespace UnityEngine.EventSystems {
     public class EventSystem : MonoBehaviour {
         public int pixelDragThreshold = 10;
-        public static EventSystem current;
-        void Awake() { if (current == null) current = this; }
     }
 }
 

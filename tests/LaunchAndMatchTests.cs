@@ -41,8 +41,14 @@ public class LaunchAndMatchTests : SceneTest {
     [Fact]
     public void EmptyNameFieldGivesDefaultName() {
         PlayerPrefs.SetInt("TutorialSeen", 1);
-        Do("type NameField ", "click PlayButton");
+        Do("type NameField Ann", "type NameField ");
+        string fallback = Player.humanName;
+        Assert.NotEqual("Ann", fallback);
+        Assert.NotEmpty(fallback);
+        Player.SetName("Zed");
+        Do("click PlayButton");
         Assert.Equal(Panel.Type.Game, Current);
-        Assert.Equal("smashers.io", Player.humanName);
+        Assert.Equal(fallback, Player.humanName);
+        Assert.Equal(fallback, PlayerPrefs.GetString("PlayerName"));
     }
 }

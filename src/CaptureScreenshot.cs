@@ -53,14 +53,9 @@ public class CaptureScreenshot : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Copies the capture and blends the logo over it by its alpha; a logo larger than the
-	/// capture is cut at the edges.
+	/// Copies the capture and blends the logo over it by its alpha.
 	/// </summary>
 	public void CreateScreenshotwithLogo () {
-		if (ScreenshotTexture == null) {
-			return;
-		}
-
 		int width = ScreenshotTexture.width;
 		int height = ScreenshotTexture.height;
 		Color[] pixels = ScreenshotTexture.GetPixels ();
@@ -73,9 +68,6 @@ public class CaptureScreenshot : MonoBehaviour {
 			for (int x = 0; x < logo.width; x++) {
 				int px = left + x;
 				int py = bottom + y;
-				if (px < 0 || px >= width || py < 0 || py >= height) {
-					continue;
-				}
 				Color logoPixel = logoPixels [y * logo.width + x];
 				Color pixel = pixels [py * width + px];
 				float a = logoPixel.a;

@@ -29,7 +29,6 @@ public class PoolManager : MonoBehaviour {
 
 	private Dictionary<GameObject, Pool> poolOfObject = new Dictionary<GameObject, Pool> ();
 	private Dictionary<GameObject, Coroutine> pendingRespawns = new Dictionary<GameObject, Coroutine> ();
-	private bool isFilled;
 
 	void Awake () {
 		if (Instance == null) {
@@ -40,18 +39,6 @@ public class PoolManager : MonoBehaviour {
 	}
 
 	void Start () {
-		FillPools ();
-	}
-
-	/// <summary>
-	/// Runs once, from Start or from the first Spawn if a script spawns before this Start.
-	/// </summary>
-	private void FillPools () {
-		if (isFilled) {
-			return;
-		}
-		isFilled = true;
-
 		foreach (Pool pool in pools) {
 			for (int i = 0; i < pool.size; i++) {
 				CreateObject (pool);
@@ -73,9 +60,6 @@ public class PoolManager : MonoBehaviour {
 
 	public GameObject Spawn (string poolName) {
 		Pool pool = GetPool (poolName);
-		if (pool == null) {
-			return null;
-		}
 		return Spawn (poolName, pool.prefab.transform.position, pool.prefab.transform.rotation);
 	}
 
@@ -83,15 +67,7 @@ public class PoolManager : MonoBehaviour {
 	/// Activates a free copy at the given place, making a new one when the pool has none free.
 	/// </summary>
 	public GameObject Spawn (string poolName, Vector3 position, Quaternion rotation) {
-		FillPools ();
-
 		Pool pool = GetPool (poolName);
-		if (pool == null) {
-			Debug.LogError ("PoolManager: no pool named " + poolName);
-			return null;
-		}
-
-		pool.objects.RemoveAll (x => x == null);
 		GameObject spawned = pool.objects.Find (x => !x.activeSelf && !pendingRespawns.ContainsKey (x));
 		if (spawned == null) {
 			spawned = CreateObject (pool);
@@ -104,9 +80,6 @@ public class PoolManager : MonoBehaviour {
 	}
 
 	public void Despawn (GameObject pooledObject) {
-		if (pooledObject == null) {
-			return;
-		}
 		pooledObject.SetActive (false);
 
 		Pool pool;

@@ -7,11 +7,7 @@ using UnityEngine;
 public class SetPanelBounds : MonoBehaviour {
 
 	void Start () {
-		RectTransform rectTransform = transform as RectTransform;
-		if (rectTransform == null || Screen.width <= 0 || Screen.height <= 0) {
-			return;
-		}
-
+		RectTransform rectTransform = GetComponent<RectTransform> ();
 		Rect safeArea = Screen.safeArea;
 		rectTransform.anchorMin = new Vector2 (safeArea.x / Screen.width, safeArea.y / Screen.height);
 		rectTransform.anchorMax = new Vector2 ((safeArea.x + safeArea.width) / Screen.width, (safeArea.y + safeArea.height) / Screen.height);

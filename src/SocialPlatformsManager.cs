@@ -12,8 +12,6 @@ public class SocialPlatformsManager : MonoBehaviour {
 	public const string SURVIVE_TIME_BOARD_ID = "board_survive_time";
 	public const string MAX_COMBO_BOARD_ID = "board_max_combo";
 
-	public bool isAuthenticated;
-
 	void Awake () {
 		if (instance == null) {
 			instance = this;
@@ -23,14 +21,7 @@ public class SocialPlatformsManager : MonoBehaviour {
 	}
 
 	void Start () {
-		Authenticate (null);
-	}
-
-	private void Authenticate (Action<bool> callback) {
-		Social.localUser.Authenticate (success => {
-			isAuthenticated = success;
-			callback?.Invoke (success);
-		});
+		Social.localUser.Authenticate (null);
 	}
 
 	public void SendHighscore (long score, Action<bool> callback) {
@@ -49,22 +40,11 @@ public class SocialPlatformsManager : MonoBehaviour {
 		ReportScore (maxCombo, MAX_COMBO_BOARD_ID, callback);
 	}
 
-	/// <summary>
-	/// A user who is not signed in yet is signed in first; the UI opens once that succeeds.
-	/// </summary>
 	public void ShowLeaderboard () {
-		if (isAuthenticated) {
-			Social.ShowLeaderboardUI ();
-		} else {
-			Authenticate (success => {
-				if (success) {
-					Social.ShowLeaderboardUI ();
-				}
-			});
-		}
+		Social.ShowLeaderboardUI ();
 	}
 
 	private void ReportScore (long value, string boardId, Action<bool> callback) {
-		Social.ReportScore (value, boardId, success => callback?.Invoke (success));
+		Social.ReportScore (value, boardId, callback);
 	}
 }

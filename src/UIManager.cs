@@ -36,16 +36,6 @@ public class UIManager : MonoBehaviour {
 			Instance = this;
 		} else {
 			Destroy (this);
-			return;
-		}
-
-		if (panels == null) {
-			panels = new List<Panel> ();
-		}
-		foreach (Panel typedPanel in new Panel[] { deadPanel, gamePanel, tutorialPanel, skinsPanel, skinUnlockPanel }) {
-			if (typedPanel != null && !panels.Contains (typedPanel)) {
-				panels.Add (typedPanel);
-			}
 		}
 	}
 

@@ -52,6 +52,8 @@ public static class ArenaScene {
         gm.borderSpriteAndroid = Node("BorderAndroid", null, typeof(SpriteRenderer));
         gm.backgroundSpriteIOS = Node("BackgroundIOS", null, typeof(SpriteRenderer));
         gm.borderSpriteIOS = Node("BorderIOS", null, typeof(SpriteRenderer));
+        Walls(gm.borderSpriteAndroid.transform, gm);
+        Walls(gm.borderSpriteIOS.transform, gm);
 
         // Camera rig and player.
         var rig = Node("CameraRig", null).AddComponent<Follow2DCamera>();
@@ -109,6 +111,18 @@ public static class ArenaScene {
         gm.mouthColorList.AddRange(Colors(-0.3f));
         gm.sprintBarColorList.AddRange(Colors(0.2f));
         gm.sprintIconColorList.AddRange(Colors(0.1f));
+    }
+
+    /// <summary>The border's four solid walls, 5 units outside the arena's bounds, so bots turn back before them.</summary>
+    static void Walls(Transform border, GameManager gm) {
+        float x0 = gm.min_x_position - 15, x1 = gm.max_x_position + 15, y0 = gm.min_y_position - 15, y1 = gm.max_y_position + 15;
+        foreach (var (name, center, size) in new[] {
+            ("WallLeft", new Vector2(x0 + 5, 0), new Vector2(10, y1 - y0)), ("WallRight", new Vector2(x1 - 5, 0), new Vector2(10, y1 - y0)),
+            ("WallBottom", new Vector2(0, y0 + 5), new Vector2(x1 - x0, 10)), ("WallTop", new Vector2(0, y1 - 5), new Vector2(x1 - x0, 10)) }) {
+            var wall = Node(name, border).AddComponent<BoxCollider2D>();
+            wall.offset = center;
+            wall.size = size;
+        }
     }
 
     static Color[] Colors(float shift) {
@@ -405,8 +419,8 @@ public static class ArenaScene {
 
         MakePanel<Panel>("LockPanel", canvas, Panel.Type.LockUI, false, ui);
 
-        // The pose that the unlocked-skin screenshot is taken of.
-        var shotRig = UINode("UnlockShotRig", canvas);
+        // The pose that the unlocked-skin screenshot is taken of, shown with the SkinUnlock popup.
+        var shotRig = UINode("UnlockShotRig", unlock.transform);
         gm.unlockedSkinScreenshotSkin = Graphic("Body", shotRig.transform);
         gm.unlockedSkinScreenshotHammer = Graphic("Hammer", shotRig.transform);
         gm.unlockedSkinScreenshotBackground = Img("Background", shotRig.transform);
@@ -475,13 +489,15 @@ public static class ArenaScene {
             sc.equipButton = Btn("EquipButton", card.transform, sc.equipSkin).gameObject;
             sc.equippedArea = UINode("EquippedArea", card.transform);
             sc.equippedTextImage = Label("Equipped", card.transform, "Equipped").gameObject;
-            sc.progressPanel = UINode("Progress", card.transform);
+            // The progress and the unlock buttons sit inside the locked panel, which hides them all.
+            var locked = sc.lockedPanel.transform;
+            sc.progressPanel = UINode("Progress", locked);
             sc.progressText = Label("ProgressText", sc.progressPanel.transform);
-            sc.facebookButton = Btn("FacebookButton", card.transform, sc.doSkinAction).gameObject;
-            sc.twitterButton = Btn("TwitterButton", card.transform, sc.doSkinAction).gameObject;
-            sc.youtubeButton = Btn("YoutubeButton", card.transform, sc.doSkinAction).gameObject;
-            sc.instagramButton = Btn("InstagramButton", card.transform, sc.doSkinAction).gameObject;
-            sc.adWatchButton = Btn("AdButton", card.transform, sc.doSkinAction).gameObject;
+            sc.facebookButton = Btn("FacebookButton", locked, sc.doSkinAction).gameObject;
+            sc.twitterButton = Btn("TwitterButton", locked, sc.doSkinAction).gameObject;
+            sc.youtubeButton = Btn("YoutubeButton", locked, sc.doSkinAction).gameObject;
+            sc.instagramButton = Btn("InstagramButton", locked, sc.doSkinAction).gameObject;
+            sc.adWatchButton = Btn("AdButton", locked, sc.doSkinAction).gameObject;
             foreach (var b in new[] { sc.facebookButton, sc.twitterButton, sc.youtubeButton, sc.instagramButton, sc.adWatchButton }) b.SetActive(false);
             sc.chooseColorPanel = UINode("ColorPanel", card.transform);
             sc.chooseColorPanel.SetActive(false);

@@ -44,7 +44,12 @@ public class CaptureScreenshot : MonoBehaviour {
 		StartCoroutine (CaptureCoroutine ());
 	}
 
+	/// <summary>
+	/// Captures at the end of the next frame, the first one drawn with the layout that callers
+	/// switch to at the end of this one.
+	/// </summary>
 	private IEnumerator CaptureCoroutine () {
+		yield return new WaitForEndOfFrame ();
 		yield return new WaitForEndOfFrame ();
 
 		ScreenshotTexture = ScreenCapture.CaptureScreenshotAsTexture ();

@@ -780,8 +780,6 @@ public class GameManager : MonoBehaviour {
 		// and loaded. If the revived life ends, the flag clears so the next match qualifies again.
 		if (tempPlayerScore >= reviveScoreTreshold && !playerController.isStartingFromRevive && AdManager.Instance.CanShowRewardedAd () && AdManager.Instance.IsRewardedAdLoaded ()) {
 			GetRevivePopup ();
-		} else if (playerController.isStartingFromRevive == true) {
-			playerController.isStartingFromRevive = false;
 		}
 
 		if (screenshotTaken) {
@@ -896,6 +894,7 @@ public class GameManager : MonoBehaviour {
 		} else {
 			AnalyticManager.SendEvent ("GD_Player_GameResult_SurvivalTimeRevived_" + player.equippedSkin.header, (float)(int)playerDieTime);
 			AnalyticManager.LogGD_PlayerEvent ("GameResult", "SurvivalTimeRevived", player.equippedSkin.header, (float)(int)playerDieTime);
+			playerController.isStartingFromRevive = false;
 		}
 
 		AnalyticManager.SendEvent ("GD_Player_GameResult_MaxCombo_" + player.equippedSkin.header, (float)playerMaxCombo);

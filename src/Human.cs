@@ -298,6 +298,7 @@ public class Human : MonoBehaviour {
 
                 if(playWithRandomSkin) {
                     SetRandomSkin();
+                    playWithRandomSkin = false;
                 }
 
                 newPosition.x = Random.Range(GameManager.Instance.min_x_position + 10f , GameManager.Instance.max_x_position - 10f);

@@ -56,6 +56,12 @@ public class MatchTests : SceneTest {
         Player.GrowHammer(10f);
         Wait(1f);
         Assert.Equal(16f, cam.orthographicSize, 1);
+
+        // Held against the arena's right edge, the player stays inside the border's wall.
+        Game.immunityCooldown = 999f;
+        Player.transform.position = new Vector3(Game.max_x_position - 2, 0, 0);
+        Do("joy 1 0", "wait 3");
+        Assert.InRange(Player.transform.position.x, Game.max_x_position + 3, Game.max_x_position + 5);
     }
 
     [Fact]

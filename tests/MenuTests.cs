@@ -30,6 +30,12 @@ public class MenuTests : SceneTest {
         Assert.Equal(760f, game.takeScreenshotButton.anchoredPosition.x);
         Do("click TakeScreenshotButton");
         Assert.True(game.screenshotFlashImage.gameObject.activeSelf);
+        // The capture waits for the first frame drawn in the screenshot layout.
+        Assert.True(game.screenshotTitleObject.activeSelf);
+        Assert.Null(CaptureScreenshot.instance.ScreenshotTexture);
+        EngineLoop.RunFrame();
+        Assert.NotNull(CaptureScreenshot.instance.ScreenshotTexture);
+        Assert.True(game.screenshotTitleObject.activeSelf);
         Wait(0.1f);
         var shot = CaptureScreenshot.instance.ScreenshotTexture;
         Assert.NotNull(shot);

@@ -155,6 +155,7 @@ public class ResultsTests : SceneTest {
         Assert.Equal(1, Events("AD_REW_REQ_FILLED"));
         Die();
         Assert.Equal(Panel.Type.Dead, Current);
+        Assert.Single(FirebaseAnalytics.LoggedEvents, e => e.Name == "GD_Player_GameResult_SurvivalTimeRevived_Classic");
 
         Do("click PlayButton");
         Wait(2.2f);

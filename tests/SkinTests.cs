@@ -7,6 +7,8 @@ public class SkinTests : SceneTest {
     static SkinController Card(string name) => Game.skinsList.Find(s => s.bodySkinName == name);
     static SkinUnlockPanel Unlock => UIManager.Instance.skinUnlockPanel;
     static bool Locked(string name) => Save.skinsStatus.Find(s => s.name == name).isLocked;
+    static bool ShowsUnlockControls(SkinController c) =>
+        new[] { c.progressPanel, c.facebookButton, c.twitterButton, c.youtubeButton, c.instagramButton, c.adWatchButton }.Any(g => g.activeInHierarchy);
 
     /// <summary>Reads each unlock popup's skin name and closes it, until none is left.</summary>
     static List<string> CloseUnlockPopups() {
@@ -39,8 +41,11 @@ public class SkinTests : SceneTest {
         Do("click SkinsButton");
         Wait(0.2f);
         Assert.False(Card("cook").lockedPanel.activeInHierarchy);
+        Assert.False(ShowsUnlockControls(Card("cook")));
+        Assert.True(ShowsUnlockControls(Card("laundryMan")));
         Do("click cook/EquipButton");
         Assert.Equal("cook", Save.equippedSkinName);
+        Assert.False(ShowsUnlockControls(Card("cook")));
         Assert.True(Card("cook").equippedTextImage.activeInHierarchy);
         Assert.Equal(new Vector3(1.1f, 1.1f, 1), Card("cook").transform.localScale);
         Assert.True(Card("defaultSkin").equipButton.activeInHierarchy);
@@ -97,13 +102,14 @@ public class SkinTests : SceneTest {
             ("pirate", "FacebookButton", "facebook", "Pirate"), ("cowboy", "TwitterButton", "twitter", "Cowboy"),
             ("knight", "YoutubeButton", "youtube", "Knight"), ("wizard", "InstagramButton", "instagram", "Wizard") };
         foreach (var (skin, button, site, header) in networks) {
-            Do("click " + skin + "/" + button);
+            Do("click " + skin + "/Locked/" + button);
             Assert.Equal("https://" + site + ".example/arena", Application.OpenedUrls.Last());
             Wait(1f);
             Assert.Equal(Panel.Type.Skins, Current);
             Wait(0.3f);
             Assert.Equal(new[] { header }, CloseUnlockPopups());
             Assert.False(Locked(skin));
+            Assert.False(ShowsUnlockControls(Card(skin)));
             Assert.Equal(Panel.Type.Skins, Current);
         }
         Assert.True(Save.facebookLiked && Save.twitterFollowed && Save.youtubeSubscribed && Save.instagramFollowed);
@@ -164,5 +170,12 @@ public class SkinTests : SceneTest {
         Assert.NotEqual(Card("defaultSkin"), Player.equippedSkin);
         Assert.Equal(Player.equippedSkin.bodySkinName, Player.headAnimation.Skeleton.SkinName);
         Assert.Equal("defaultSkin", Save.equippedSkinName);
+
+        for (int i = 0; i < 3; i++) {
+            Player.Die(Player.transform.position, "Bot");
+            Wait(3f);
+            Do("click PlayButton");
+            Assert.Equal(Card("defaultSkin"), Player.equippedSkin);
+        }
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for the engine's 2D physics (UnityEngine): bodies move by velocity with drag and forces,
 // colliders are boxes placed through the transform chain, and a new overlap sends the enter messages.
+// A static solid collider (no Rigidbody2D, not a trigger) keeps bodies' solid colliders out of it.
 using System;
 using System.Collections.Generic;
 
@@ -104,6 +105,7 @@ namespace UnityEngine {
                     if (a.y0 > b.y1 || b.y0 > a.y1) continue;
                     if (a.rb == null && b.rb == null) continue;
                     if (a.rb != null && ReferenceEquals(a.rb, b.rb)) continue;
+                    if (!a.c.isTrigger && !b.c.isTrigger && (a.rb == null) != (b.rb == null)) PushOut(a.rb != null ? a : b, a.rb != null ? b : a);
                     var key = a.c.physicsId < b.c.physicsId ? (a.c, b.c) : (b.c, a.c);
                     now.Add(key);
                     if (!touching.Contains(key)) entered.Add(key);
@@ -119,6 +121,21 @@ namespace UnityEngine {
                     Deliver(a, "OnCollisionEnter2D", new Collision2D { collider = b });
                     Deliver(b, "OnCollisionEnter2D", new Collision2D { collider = a });
                 }
+            }
+        }
+
+        /// <summary>A body's solid collider does not move into a static solid one: it goes back out the shortest way
+        /// and its velocity into that collider is dropped. A kinematic body is not pushed.</summary>
+        static void PushOut(Box m, Box s) {
+            if (m.rb.isKinematic) return;
+            float left = m.x1 - s.x0, right = s.x1 - m.x0, down = m.y1 - s.y0, up = s.y1 - m.y0;
+            float dx = left < right ? -left : right, dy = down < up ? -down : up;
+            if (Math.Abs(dx) <= Math.Abs(dy)) {
+                m.rb.position += new Vector2(dx, 0);
+                if (m.rb.velocity.x * dx < 0) m.rb.velocity.x = 0;
+            } else {
+                m.rb.position += new Vector2(0, dy);
+                if (m.rb.velocity.y * dy < 0) m.rb.velocity.y = 0;
             }
         }
 

@@ -164,8 +164,13 @@ public class AdManager : MonoBehaviour
 
         bannerAdRequestCallback = new BannerAdRequestCallback(HandleBannerRequestResult);
 
+#if UNITY_IOS
+        interstitialWaitTime = interstitialWaitTimeIOS;
+        interstitialMinPlayTime = interstitialMinPlayTimeIOS;
+#else
         interstitialWaitTime = interstitialWaitTimeAndroid;
         interstitialMinPlayTime = interstitialMinPlayTimeAndroid;
+#endif
     }
 
     void Start()
@@ -631,8 +636,9 @@ public class AdManager : MonoBehaviour
         yield return new WaitForSecondsRealtime(INT_AD_TIMEOUT_SEC);
 
         SendAnalyticEvent(AdAnalyticEvents.AD_INT_TIMEOUT.ToString());
-        // Reloads from interval index 2, clamped if the array is shorter, so an expired ad is
-        // replaced after a longer delay than the first load.
+        // Drops the expired ad, then reloads from interval index 2, clamped if the array is
+        // shorter, so it is replaced after a longer delay than the first load.
+        interstitialAdRequestCallback.interstitialAd = null;
         requestInterstitialAdRoutine = StartCoroutine(RequestInterstitialAdRoutine(2));
     }
 

@@ -113,6 +113,7 @@ public class Brain : MonoBehaviour
             if (!isOnEdge && !turningBack && !isRotating)
             {
                 stateTimer += Time.deltaTime;
+                movementDecisionTimer += Time.deltaTime;
                 if (stateTimer > 0.2f)
                 {
                     stateTimer = 0;
@@ -122,19 +123,22 @@ public class Brain : MonoBehaviour
                             MovementAI();
                             break;
                         case AIState.Farming:
-                            HitDiglet(ownerHuman.nearestDiglet.transform.position - transform.position);
+                            if (ownerHuman.nearestDiglet != null)
+                                HitDiglet(ownerHuman.nearestDiglet.transform.position - transform.position);
                             break;
                         case AIState.Targetting:
-                            TargetAI(ownerHuman.nearestHuman.transform.position - transform.position);
+                            if (ownerHuman.nearestHuman != null)
+                                TargetAI(ownerHuman.nearestHuman.transform.position - transform.position);
                             break;
                         case AIState.Hunting:
-                            HuntingAI(ownerHuman.nearestMole.transform.position - transform.position);
+                            if (ownerHuman.nearestMole != null)
+                                HuntingAI(ownerHuman.nearestMole.transform.position - transform.position);
                             break;
                     }
                     if (state == AIState.Idle && direction == Vector2.zero)
                     {
-                        // IDLE
-                        movementDecisionTimer = 0f;
+                        // IDLE: a timer at the full rate makes MovementAI pick a fresh heading at once.
+                        movementDecisionTimer = movementDecisionRate;
                         MovementAI();
                     }
                 }
@@ -284,7 +288,7 @@ public class Brain : MonoBehaviour
         yield return new WaitForSeconds(aimTime);
         isRotating = false;
         // Strikes only if the mole is still within 5.5 units and has stopped when the delay ends.
-        if (isAttacking && !ownerHuman.isDead && Vector2.Distance(ownerHuman.nearestMole.transform.position, transform.position) < 5.5f && ownerHuman.nearestMole.isStopped && ownerHuman.canAttack)
+        if (isAttacking && !ownerHuman.isDead && ownerHuman.nearestMole != null && Vector2.Distance(ownerHuman.nearestMole.transform.position, transform.position) < 5.5f && ownerHuman.nearestMole.isStopped && ownerHuman.canAttack)
         {
             ownerHuman.Attack(false);
         }
@@ -306,15 +310,14 @@ public class Brain : MonoBehaviour
         isRotating = true;
         yield return new WaitForSeconds(aimTime);
         isRotating = false;
-        if (!ownerHuman.isDead && Vector2.Distance(ownerHuman.nearestDiglet.transform.position, transform.position) < 5f && ownerHuman.canAttack)
+        if (!ownerHuman.isDead && ownerHuman.nearestDiglet != null && Vector2.Distance(ownerHuman.nearestDiglet.transform.position, transform.position) < 5f && ownerHuman.canAttack)
         {
             ownerHuman.Attack(false);
         }
     }
     public void MovementAI()
     {
-        movementDecisionTimer += Time.deltaTime;
-        if (movementDecisionTimer > movementDecisionRate)
+        if (movementDecisionTimer >= movementDecisionRate)
         {
             GetNewPosition(false);
         }
@@ -391,7 +394,7 @@ public class Brain : MonoBehaviour
         isRotating = false;
         // Reach grows with the hammer. A hammer 0.5 above the minimum reaches 5.5 + 0.5 × 3 = 7
         // units.
-        if (isAttacking && !ownerHuman.isDead && Vector2.Distance(ownerHuman.nearestHuman.transform.position, transform.position) < (5.5f + (ownerHuman.hammerSize - GameManager.Instance.minHammerSize) * 3f) && ownerHuman.canAttack)
+        if (isAttacking && !ownerHuman.isDead && ownerHuman.nearestHuman != null && Vector2.Distance(ownerHuman.nearestHuman.transform.position, transform.position) < (5.5f + (ownerHuman.hammerSize - GameManager.Instance.minHammerSize) * 3f) && ownerHuman.canAttack)
         {
             ownerHuman.Attack(false);
         }

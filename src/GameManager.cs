@@ -169,7 +169,7 @@ public class GameManager : MonoBehaviour {
 	private bool isStartBiggerReady;
 	private bool screenshotTaken;
 
-	private Color whiteTransparent = new Color (0f, 0f, 0f, 0f);
+	private Color whiteTransparent = new Color (1f, 1f, 1f, 0f);
 
 	public EventSystem eventSystem;
 	private Panel.Type topPanelType;

@@ -127,6 +127,7 @@ public class Human : MonoBehaviour {
     #region Bonus ScoreText Parameters
 
     public TextMesh bonusScoreText;
+    Coroutine bonusScoreTextRoutine;
     Vector3 tempBonusTextPos;
     Color tempBonusTextColor;
 
@@ -679,9 +680,9 @@ public class Human : MonoBehaviour {
                 nearestDiglet = AIManager.Instance.RequestClosestDiglet(transform.position);
 
                 if(nearestDiglet != null && nearestDiglet.gameObject.activeSelf){
-                    // Farming starts only from Idle, so a bot that is chasing something never
-                    // switches to a diglet.
-                    if(Vector2.Distance(nearestDiglet.position, transform.position) < 6f && brain.state == Brain.AIState.Idle){
+                    // Farming starts only from Idle and is kept while the diglet stays near, so a
+                    // bot that is chasing something never switches to a diglet.
+                    if(Vector2.Distance(nearestDiglet.position, transform.position) < 6f && (brain.state == Brain.AIState.Idle || brain.state == Brain.AIState.Farming)){
                         brain.state = Brain.AIState.Farming;
                     }
                     else if(brain.state != Brain.AIState.Hunting && brain.state != Brain.AIState.Targetting) {
@@ -987,7 +988,10 @@ public class Human : MonoBehaviour {
                     bonusScoreText.text = "+" + (int)(enemySize * 75 + ((tempHitCount - 1) * 20));
                 }
                 score += (tempHitCount - 1) * 20;
-                StartCoroutine(BonusScoreTextAnim());
+                if(bonusScoreTextRoutine != null) {
+                    StopCoroutine(bonusScoreTextRoutine);
+                }
+                bonusScoreTextRoutine = StartCoroutine(BonusScoreTextAnim());
             }
             GameManager.Instance.playerScore = score;
         }

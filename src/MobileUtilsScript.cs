@@ -33,10 +33,12 @@ public class MobileUtilsScript : MonoBehaviour {
     }
 
     void OnGUI() {
-        // Before the first Update both counters are zero, so this divides 0 by 0; Reset puts them
-        // back there.
-        msec = deltaTime / frameCount * 1000f;
-        fps = 1 / (deltaTime / frameCount);
+        // Before the first Update, and after Reset until the next one, no frame is counted, so
+        // the last values are kept.
+        if (frameCount > 0) {
+            msec = deltaTime / frameCount * 1000f;
+            fps = 1 / (deltaTime / frameCount);
+        }
         text = string.Format("{0:0.0} ms ({1:0.} fps)", msec, fps);
         GUI.Label(rect, text, style);
 

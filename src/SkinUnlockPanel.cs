@@ -43,9 +43,11 @@ public class SkinUnlockPanel : Panel
         bodySlot.SetColor(unlockedSkin.skinColor);
         mouthSlot.SetColor(unlockedSkin.mouthColor);
 
-        // Only these two body skins recolor the hammer, so other skins keep its last color.
+        // Only these two body skins recolor the hammer; other skins show it untinted.
         if (unlockedSkin.bodySkinName == "cowboy" || unlockedSkin.bodySkinName == "pirate")
             unlockedHammerAnimation.color = unlockedSkin.hammerColor;
+        else
+            unlockedHammerAnimation.color = Color.white;
 
         yield return null;
     }

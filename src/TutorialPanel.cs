@@ -22,14 +22,14 @@ public class TutorialPanel : Panel
     }
 
     /// <summary>
-    /// Runs for as long as the coroutine is left going. It shows the attack text from frame 0 and
-    /// the sprint text from frame 60, and depends on the video looping back to frame 0.
+    /// Runs for as long as the coroutine is left going. It shows the attack text before frame 60 and
+    /// the sprint text from frame 60, and depends on the video looping back to its start.
     /// </summary>
     public IEnumerator ChangeTutorialTextCoroutine()
     {
         while (true)
         {
-            yield return new WaitUntil(() => tutorialPlayer.frame == 0);
+            yield return new WaitUntil(() => tutorialPlayer.frame < 60);
             tutorialText.text = attackString;
             yield return new WaitUntil(() => tutorialPlayer.frame >= 60);
             tutorialText.text = sprintString;

@@ -49,6 +49,49 @@ public class CreatureTests : SceneTest {
     }
 
     [Fact]
+    public void FarmingBotKeepsFarming_BotLetsGoOfDigletAndPlayerThatAreGone() {
+        var bots = Game.humans.Where(h => h != Player).ToList();
+        Human bot = bots[0];
+        var brain = bot.GetComponent<Brain>();
+        void Alone() { foreach (var b in bots.Skip(1)) PoolManager.Instance.Despawn(b.gameObject); }
+        PoolOf("Human").respawnDelay = 60f;
+        Wait(2.5f); // every bot has begun to look around
+        foreach (var m in AIManager.Instance.moles) PoolManager.Instance.Despawn(m.gameObject);
+        Alone();
+        Diglet d = AIManager.Instance.diglets[0];
+        var states = new List<Brain.AIState>();
+        for (int i = 0; i < 60; i++) { // 5.5 units from a diglet: near enough to farm, too far to swing
+            bot.transform.position = d.transform.position + new Vector3(5.5f, 0, 0);
+            Wait(1 / 60f);
+            if (states.Count > 0 || brain.state == Brain.AIState.Farming) states.Add(brain.state);
+        }
+        Assert.True(states.Count > 30);
+        Assert.All(states, s => Assert.Equal(Brain.AIState.Farming, s));
+
+        for (int i = 0; i < 30 && !brain.isRotating; i++) { // it aims at a diglet, and every diglet goes
+            bot.transform.position = d.transform.position + new Vector3(3f, 0, 0);
+            Wait(1 / 60f);
+        }
+        Assert.True(brain.isRotating);
+        foreach (var g in AIManager.Instance.diglets) PoolManager.Instance.Despawn(g.gameObject);
+        Wait(0.5f);
+        Assert.Empty(EngineLoop.Exceptions);
+
+        StartMatch(); // a bigger bot charges the player, who dies during the aim
+        Game.immunityCooldown = 0f;
+        bot.GainScore(5f, false, false);
+        for (int i = 0; i < 60 && !(brain.isRotating && bot.nearestHuman == Player); i++) {
+            bot.transform.position = Player.transform.position + new Vector3(4f, 0, 0);
+            Wait(1 / 60f);
+        }
+        Assert.True(brain.isRotating && brain.state == Brain.AIState.Targetting);
+        Player.Die(bot.transform.position, bot.humanName);
+        for (int i = 0; i < 90 && brain.isRotating; i++) Wait(1 / 60f);
+        Assert.False(brain.isRotating);
+        Assert.Empty(EngineLoop.Exceptions);
+    }
+
+    [Fact]
     public void TouchedPieceScoresAndGoesBackToPool() {
         StartMatch();
         GameObject piece = PoolOf("Piece").objects.First(p => p.activeSelf);
@@ -99,7 +142,7 @@ public class CreatureTests : SceneTest {
             string s = m.isStopped ? (m.head.activeSelf ? "up" : "stopping") : m.warning.activeSelf ? warn.AnimationName : "under";
             if (seen.LastOrDefault() != s) seen.Add(s);
             if (s == "red_sign" && Current != Panel.Type.Game) StartMatch(); // the player joins, immune, before it surfaces
-            if (Shown(m) && pushed == 0f) Player.transform.position = m.transform.position + Vector3.right;
+            if (Shown(m) && pushed == 0f) Player.transform.position = m.transform.position + new Vector3(m.transform.position.x > 0 ? -1 : 1, 0, 0); // toward the middle
             if (Player.isPlayingPushEffect) pushed = Mathf.Max(pushed, Vector2.Distance(Player.transform.position, m.transform.position));
             else if (s == "up" && Shown(m.head.transform) && Player.canAttack && swings < 2) {
                 Vector3 reach = Player.hammerCollider.transform.position - Player.transform.position;

@@ -124,15 +124,21 @@ public class Brain : MonoBehaviour
                             break;
                         case AIState.Farming:
                             if (ownerHuman.nearestDiglet != null)
+                            {
                                 HitDiglet(ownerHuman.nearestDiglet.transform.position - transform.position);
+                            }
                             break;
                         case AIState.Targetting:
                             if (ownerHuman.nearestHuman != null)
+                            {
                                 TargetAI(ownerHuman.nearestHuman.transform.position - transform.position);
+                            }
                             break;
                         case AIState.Hunting:
                             if (ownerHuman.nearestMole != null)
+                            {
                                 HuntingAI(ownerHuman.nearestMole.transform.position - transform.position);
+                            }
                             break;
                     }
                     if (state == AIState.Idle && direction == Vector2.zero)

@@ -53,11 +53,10 @@ public class CreatureTests : SceneTest {
         var bots = Game.humans.Where(h => h != Player).ToList();
         Human bot = bots[0];
         var brain = bot.GetComponent<Brain>();
-        void Alone() { foreach (var b in bots.Skip(1)) PoolManager.Instance.Despawn(b.gameObject); }
         PoolOf("Human").respawnDelay = 60f;
         Wait(2.5f); // every bot has begun to look around
         foreach (var m in AIManager.Instance.moles) PoolManager.Instance.Despawn(m.gameObject);
-        Alone();
+        foreach (var b in bots.Skip(1)) PoolManager.Instance.Despawn(b.gameObject); // the bot is alone
         Diglet d = AIManager.Instance.diglets[0];
         var states = new List<Brain.AIState>();
         for (int i = 0; i < 60; i++) { // 5.5 units from a diglet: near enough to farm, too far to swing

@@ -34,7 +34,7 @@ public class GameManager : MonoBehaviour {
 
 	private static int NUMBER_OF_HUMANS = 25;
 	private static int NUMBER_OF_SPAWNINGPIECES = 200;
-	private static int NUMBER_OF_SPAWNINGPIGLETS = 40;
+	private static int NUMBER_OF_SPAWNINGDIGLETS = 40;
 	private static int NUMBER_OF_SPAWNINGMOLES = 5;
 
 	private static int reviveScoreTreshold = 500;
@@ -385,7 +385,7 @@ public class GameManager : MonoBehaviour {
 		// reference. The player is added only after that, so the AI list contains the player.
 		SpawnHumans ();
 
-		SpawnDiglets (NUMBER_OF_SPAWNINGPIGLETS);
+		SpawnDiglets (NUMBER_OF_SPAWNINGDIGLETS);
 		SpawnMoles (NUMBER_OF_SPAWNINGMOLES);
 
 		AIManager.Instance.humans.Add (player);

@@ -10,7 +10,7 @@ using UnityEngine.UI;
 /// </summary>
 public class GamePanel : Panel
 {
-    private WaitForSeconds tutorialButtonsWSF = new WaitForSeconds(.15f);
+    private WaitForSeconds tutorialButtonsWFS = new WaitForSeconds(.15f);
     private float gameButtonTutorialSizeDelta = 1.2f;
 
     private WaitForSeconds webTutorialWFS = new WaitForSeconds(.35f);
@@ -137,13 +137,13 @@ public class GamePanel : Panel
 
     IEnumerator ResetAttackButton()
     {
-        yield return tutorialButtonsWSF;
+        yield return tutorialButtonsWFS;
         attackButtonRectTransform.sizeDelta = attackButtonDefaultSize;
     }
 
     IEnumerator ResetSkillButton()
     {
-        yield return tutorialButtonsWSF;
+        yield return tutorialButtonsWFS;
         skillButtonRectTransform.localScale = skillButtonDefaultScale;
         skillButtonRectTransform.sizeDelta = skillButtonDefaultSize;
     }

@@ -45,7 +45,7 @@ public class Human : MonoBehaviour {
     Transform closestHumanToSpawn;
     Transform closestMoleToSpawn;
 
-    UnityStandardAssets._2D.Follow2DCamera f2dc;
+    UnityStandardAssets._2D.Follow2DCamera follow2DCamera;
     public GameObject firstRankCursor;
     public BoxCollider2D bodyCollider;
     #endregion
@@ -211,7 +211,7 @@ public class Human : MonoBehaviour {
         hammerAnimator = hammerAnimation.GetComponent<Animator>();
 
         if(pController != null) {
-            f2dc = pController.gameCamera.transform.parent.GetComponent<UnityStandardAssets._2D.Follow2DCamera>();
+            follow2DCamera = pController.gameCamera.transform.parent.GetComponent<UnityStandardAssets._2D.Follow2DCamera>();
         }
 
         bodyAnimationRenderer = headAnimation.GetComponent<Renderer>();
@@ -424,23 +424,21 @@ public class Human : MonoBehaviour {
 
             // First Rank Cursor Pos
             tempCursorPosition = firstRankCursor.transform.localPosition;
-            float barWidth = 0f;
-            char c;
+            float halfNameWidth = 0f;
             // The cursor sits left of the name by half the name's width. For example, 3 characters
             // with an advance of 20 give 3*20*0.02 = 1.2, so x = -1.2 - 0.4 = -1.6.
-            string tempString = humanName.Substring(0,humanName.Length / 2);
+            string halfName = humanName.Substring(0,humanName.Length / 2);
 
-            for (int i = 0; i < tempString.Length; i++){
-                c = tempString[i];
+            for (int i = 0; i < halfName.Length; i++){
                 CharacterInfo ci;
-                if(playerName.font.GetCharacterInfo(c, out ci, playerName.fontSize, playerName.fontStyle))
+                if(playerName.font.GetCharacterInfo(halfName[i], out ci, playerName.fontSize, playerName.fontStyle))
                 {
                     // 0.02 converts the font's glyph advance into local units for this TextMesh.
-                    barWidth += ci.advance * 0.02f;
+                    halfNameWidth += ci.advance * 0.02f;
                 }
             }
 
-            tempCursorPosition.x = -barWidth - 0.4f;
+            tempCursorPosition.x = -halfNameWidth - 0.4f;
             firstRankCursor.transform.localPosition = tempCursorPosition;
             
         }
@@ -714,10 +712,10 @@ public class Human : MonoBehaviour {
         }
     }
 
-    public void SetName(string jellyname) {
-        name = jellyname;
-        humanName = jellyname;
-        playerName.text = jellyname;
+    public void SetName(string newName) {
+        name = newName;
+        humanName = newName;
+        playerName.text = newName;
     }
 
     private void SetRandomName() {
@@ -826,7 +824,7 @@ public class Human : MonoBehaviour {
 
             // Zero damping snaps the follow camera onto the new spawn instead of gliding across
             // the map.
-            f2dc.damping = 0f;
+            follow2DCamera.damping = 0f;
             pController.gameCamera.transform.localPosition = GameManager.Instance.cameraFirstPosition;
         }
     }

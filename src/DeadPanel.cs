@@ -189,9 +189,9 @@ public class DeadPanel : Panel {
     }
 
     public void SetNewIconOnSkinsButton() {
-        // The new-skins marker shows until the build4 preference is set to a nonzero value; a
-        // missing key reads as 0.
-        if (PlayerPrefs.GetInt("build4") == 0) {
+        // The new-skins marker shows until its preference is set to a nonzero value; a missing
+        // key reads as 0.
+        if (PlayerPrefs.GetInt(GameManager.SKINS_NEW_ICON_PREF_ID) == 0) {
             skinsButtonNewIcon.SetActive(true);
         } else {
             skinsButtonNewIcon.SetActive(false);

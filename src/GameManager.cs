@@ -391,9 +391,9 @@ public class GameManager : MonoBehaviour {
 		AIManager.Instance.humans.Add (player);
 	
 		// The SessionCount pref is incremented once per Start.
-		PlayerPrefs.SetInt ("SessionCount", PlayerPrefs.GetInt ("SessionCount") + 1);
+		PlayerPrefs.SetInt (DalraVo.Utils.SESSION_COUNT_PREF, PlayerPrefs.GetInt (DalraVo.Utils.SESSION_COUNT_PREF) + 1);
 
-		isRated = PlayerPrefs.GetInt ("GameRated", 0) == 0 ? false : true;
+		isRated = PlayerPrefs.GetInt ("GameRated", 0) != 0;
 	
 		UIManager.Instance.deadPanel.WriteLastScores ();
 		UIManager.Instance.deadPanel.WriteBestScores ();
@@ -824,16 +824,16 @@ public class GameManager : MonoBehaviour {
 
 		if (playerKillCount > SaveManager.Instance.state.bestKill) {
 			SaveManager.Instance.SetBestKill (playerKillCount);
-			AnalyticManager.SendEvent ("GD_Player_Best_Kills", (float)playerKillCount);
-			AnalyticManager.LogGD_PlayerEvent ("Best", "Kills", string.Empty, (float)playerKillCount);
+			AnalyticManager.SendEvent ("GD_Player_Best_Kills", playerKillCount);
+			AnalyticManager.LogGD_PlayerEvent ("Best", "Kills", string.Empty, playerKillCount);
 			AnalyticManager.SetGameAnalyticCustomDimension01 (playerKillCount);
 			SocialPlatformsManager.instance.SendKillCount (playerKillCount, null);
 		}
 
 		if (playerScore > SaveManager.Instance.state.bestScore) {
 			SaveManager.Instance.SetBestScore (playerScore);
-			AnalyticManager.SendEvent ("GD_Player_Best_Score", (float)playerScore);
-			AnalyticManager.LogGD_PlayerEvent ("Best", "Score", string.Empty, (float)playerScore);
+			AnalyticManager.SendEvent ("GD_Player_Best_Score", playerScore);
+			AnalyticManager.LogGD_PlayerEvent ("Best", "Score", string.Empty, playerScore);
 			AnalyticManager.SetGameAnalyticCustomDimension02 (playerScore);
 			SocialPlatformsManager.instance.SendHighscore (playerScore, null);
 		}
@@ -842,63 +842,63 @@ public class GameManager : MonoBehaviour {
 		// changes by whole seconds.
 		if ((int)playerDieTime > SaveManager.Instance.state.bestSurviveTime) {
 			SaveManager.Instance.SetBestSurviveTime ((int)playerDieTime);
-			AnalyticManager.SendEvent ("GD_Player_Best_SurvivalTime", (float)(int)playerDieTime);
-			AnalyticManager.LogGD_PlayerEvent ("Best", "SurvivalTime", string.Empty, (float)(int)playerDieTime);
+			AnalyticManager.SendEvent ("GD_Player_Best_SurvivalTime", (int)playerDieTime);
+			AnalyticManager.LogGD_PlayerEvent ("Best", "SurvivalTime", string.Empty, (int)playerDieTime);
 			AnalyticManager.SetGameAnalyticCustomDimension03 ((int)playerDieTime);
 			SocialPlatformsManager.instance.SendBestSurviveTime ((int)playerDieTime, null);
 		}
 
 		if (playerMaxCombo > SaveManager.Instance.state.bestMaxCombo) {
 			SaveManager.Instance.SetBestMaxCombo (playerMaxCombo);
-			AnalyticManager.SendEvent ("GD_Player_Best_MaxCombo", (float)playerMaxCombo);
-			AnalyticManager.LogGD_PlayerEvent ("Best", "MaxCombo", string.Empty, (float)playerMaxCombo);
+			AnalyticManager.SendEvent ("GD_Player_Best_MaxCombo", playerMaxCombo);
+			AnalyticManager.LogGD_PlayerEvent ("Best", "MaxCombo", string.Empty, playerMaxCombo);
 			SocialPlatformsManager.instance.SendMaxCombo (playerMaxCombo, null);
 		}
 
 		UIManager.Instance.deadPanel.WriteBestScores ();
 
 
-		AnalyticManager.SendEvent ("GD_Player_GameResult_LittleWormHit", (float)playerLittleWormHitCount);
-		AnalyticManager.LogGD_PlayerEvent ("GameResult", "LittleWormHit", string.Empty, (float)playerLittleWormHitCount);
+		AnalyticManager.SendEvent ("GD_Player_GameResult_LittleWormHit", playerLittleWormHitCount);
+		AnalyticManager.LogGD_PlayerEvent ("GameResult", "LittleWormHit", string.Empty, playerLittleWormHitCount);
 
-		AnalyticManager.SendEvent ("GD_Player_GameResult_BigWormHit", (float)playerBigWormHitCount);
-		AnalyticManager.LogGD_PlayerEvent ("GameResult", "BigWormHit", string.Empty, (float)playerBigWormHitCount);
+		AnalyticManager.SendEvent ("GD_Player_GameResult_BigWormHit", playerBigWormHitCount);
+		AnalyticManager.LogGD_PlayerEvent ("GameResult", "BigWormHit", string.Empty, playerBigWormHitCount);
 
-		AnalyticManager.SendEvent ("GD_Player_GameResult_Kills", (float)playerKillCount);
-		AnalyticManager.LogGD_PlayerEvent ("GameResult", "Kills", string.Empty, (float)playerKillCount);
-		AnalyticManager.SendEvent ("GD_Player_GameResult_Score", (float)playerScore);
-		AnalyticManager.LogGD_PlayerEvent ("GameResult", "Score", string.Empty, (float)playerScore);
-		AnalyticManager.SendEvent ("GD_Player_GameResult_SurvivalTime", (float)(int)playerDieTime);
-		AnalyticManager.LogGD_PlayerEvent ("GameResult", "SurvivalTime", string.Empty, (float)(int)playerDieTime);
+		AnalyticManager.SendEvent ("GD_Player_GameResult_Kills", playerKillCount);
+		AnalyticManager.LogGD_PlayerEvent ("GameResult", "Kills", string.Empty, playerKillCount);
+		AnalyticManager.SendEvent ("GD_Player_GameResult_Score", playerScore);
+		AnalyticManager.LogGD_PlayerEvent ("GameResult", "Score", string.Empty, playerScore);
+		AnalyticManager.SendEvent ("GD_Player_GameResult_SurvivalTime", (int)playerDieTime);
+		AnalyticManager.LogGD_PlayerEvent ("GameResult", "SurvivalTime", string.Empty, (int)playerDieTime);
 		if (playerController.isStartingFromRevive == false) {
-			AnalyticManager.SendEvent ("GD_Player_GameResult_SurvivalTimeNoRevived", (float)(int)playerDieTime);
-			AnalyticManager.LogGD_PlayerEvent ("GameResult", "SurvivalTimeNoRevived", string.Empty, (float)(int)playerDieTime);
+			AnalyticManager.SendEvent ("GD_Player_GameResult_SurvivalTimeNoRevived", (int)playerDieTime);
+			AnalyticManager.LogGD_PlayerEvent ("GameResult", "SurvivalTimeNoRevived", string.Empty, (int)playerDieTime);
 		} else {
-			AnalyticManager.SendEvent ("GD_Player_GameResult_SurvivalTimeRevived", (float)(int)playerDieTime);
-			AnalyticManager.LogGD_PlayerEvent ("GameResult", "SurvivalTimeRevived", string.Empty, (float)(int)playerDieTime);
+			AnalyticManager.SendEvent ("GD_Player_GameResult_SurvivalTimeRevived", (int)playerDieTime);
+			AnalyticManager.LogGD_PlayerEvent ("GameResult", "SurvivalTimeRevived", string.Empty, (int)playerDieTime);
 		}
-		AnalyticManager.SendEvent ("GD_Player_GameResult_MaxCombo", (float)playerMaxCombo);
-		AnalyticManager.LogGD_PlayerEvent ("GameResult", "MaxCombo", string.Empty, (float)playerMaxCombo);
+		AnalyticManager.SendEvent ("GD_Player_GameResult_MaxCombo", playerMaxCombo);
+		AnalyticManager.LogGD_PlayerEvent ("GameResult", "MaxCombo", string.Empty, playerMaxCombo);
 
 		// Unlike the start path, this uses equippedSkin without a null check, so a skin must be
 		// equipped by the time the player dies.
-		AnalyticManager.SendEvent ("GD_Player_GameResult_Kills_" + player.equippedSkin.header, (float)playerKillCount);
-		AnalyticManager.LogGD_PlayerEvent ("GameResult", "Kills", player.equippedSkin.header, (float)playerKillCount);
-		AnalyticManager.SendEvent ("GD_Player_GameResult_Score_" + player.equippedSkin.header, (float)playerScore);
-		AnalyticManager.LogGD_PlayerEvent ("GameResult", "Score", player.equippedSkin.header, (float)playerScore);
-		AnalyticManager.SendEvent ("GD_Player_GameResult_SurvivalTime_" + player.equippedSkin.header, (float)(int)playerDieTime);
-		AnalyticManager.LogGD_PlayerEvent ("GameResult", "SurvivalTime", player.equippedSkin.header, (float)(int)playerDieTime);
+		AnalyticManager.SendEvent ("GD_Player_GameResult_Kills_" + player.equippedSkin.header, playerKillCount);
+		AnalyticManager.LogGD_PlayerEvent ("GameResult", "Kills", player.equippedSkin.header, playerKillCount);
+		AnalyticManager.SendEvent ("GD_Player_GameResult_Score_" + player.equippedSkin.header, playerScore);
+		AnalyticManager.LogGD_PlayerEvent ("GameResult", "Score", player.equippedSkin.header, playerScore);
+		AnalyticManager.SendEvent ("GD_Player_GameResult_SurvivalTime_" + player.equippedSkin.header, (int)playerDieTime);
+		AnalyticManager.LogGD_PlayerEvent ("GameResult", "SurvivalTime", player.equippedSkin.header, (int)playerDieTime);
 		if (playerController.isStartingFromRevive == false) {
-			AnalyticManager.SendEvent ("GD_Player_GameResult_SurvivalTimeNoRevived_" + player.equippedSkin.header, (float)(int)playerDieTime);
-			AnalyticManager.LogGD_PlayerEvent ("GameResult", "SurvivalTimeNoRevived", player.equippedSkin.header, (float)(int)playerDieTime);
+			AnalyticManager.SendEvent ("GD_Player_GameResult_SurvivalTimeNoRevived_" + player.equippedSkin.header, (int)playerDieTime);
+			AnalyticManager.LogGD_PlayerEvent ("GameResult", "SurvivalTimeNoRevived", player.equippedSkin.header, (int)playerDieTime);
 		} else {
-			AnalyticManager.SendEvent ("GD_Player_GameResult_SurvivalTimeRevived_" + player.equippedSkin.header, (float)(int)playerDieTime);
-			AnalyticManager.LogGD_PlayerEvent ("GameResult", "SurvivalTimeRevived", player.equippedSkin.header, (float)(int)playerDieTime);
+			AnalyticManager.SendEvent ("GD_Player_GameResult_SurvivalTimeRevived_" + player.equippedSkin.header, (int)playerDieTime);
+			AnalyticManager.LogGD_PlayerEvent ("GameResult", "SurvivalTimeRevived", player.equippedSkin.header, (int)playerDieTime);
 			playerController.isStartingFromRevive = false;
 		}
 
-		AnalyticManager.SendEvent ("GD_Player_GameResult_MaxCombo_" + player.equippedSkin.header, (float)playerMaxCombo);
-		AnalyticManager.LogGD_PlayerEvent ("GameResult", "MaxCombo", player.equippedSkin.header, (float)playerMaxCombo);
+		AnalyticManager.SendEvent ("GD_Player_GameResult_MaxCombo_" + player.equippedSkin.header, playerMaxCombo);
+		AnalyticManager.LogGD_PlayerEvent ("GameResult", "MaxCombo", player.equippedSkin.header, playerMaxCombo);
 
 		// Rechecked after saving the new bests, so goals reached this match join the unlock queue
 		// shown when the Dead panel opens.

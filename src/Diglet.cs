@@ -23,7 +23,6 @@ public class Diglet : MonoBehaviour
     private Vector3 outRotation = new Vector3(-60, 0f, 0);
     private float timer;
     private float waitTime;
-    private Vector3 tempPos;
     private Vector3 spawnPosition;
     private Rigidbody2D rgbd;
     private Coroutine getLostCoroutine;
@@ -150,7 +149,6 @@ public class Diglet : MonoBehaviour
         // The integer range gives 4 or 5 pieces. 180 / (n + 1) is integer division: 36° for four
         // pieces and 30° for five.
         numberOfPieces = Random.Range(4, 6);
-        pieceList = null;
         pieceList = new GameObject[numberOfPieces];
         baseDegree = 180 / (numberOfPieces + 1);
         tempPiecePosition = transform.position;

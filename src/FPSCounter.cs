@@ -39,7 +39,7 @@ public class FPSCounter : MonoBehaviour
         frameFps = 1.0f / frameDeltaTime;
 
         text = string.Format("Avg: {0:0.0} ms ({1:0.} fps) Frame: {2:0.0} ms ({3:0.} fps)",
-            new object[] { avgMSec, avgFps, frameMSec, frameFps });
+            avgMSec, avgFps, frameMSec, frameFps);
         fpsText.text = text;
     }
 

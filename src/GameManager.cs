@@ -260,10 +260,7 @@ public class GameManager : MonoBehaviour {
 	private Follow2DCamera follow2DCamera;
 
 	private DateTime skinAdDateValue, skinAdCheckDateValue;
-	private DateTime tempAdDateTime, tempAdCheckDateTime;
 	private TimeSpan skinAdTimeDifference, skinAdCheckTimeDifference;
-
-	private long tempSkinAdTimeLong, tempSkinAdCheckTimeLong;
 
 	//Out of the flow
 	private SkinController tempAdSkin;

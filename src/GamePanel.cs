@@ -121,12 +121,12 @@ public class GamePanel : Panel
         leaderboardFirstPosition = leaderBoard.anchoredPosition;
         // Places the board beside a preview 4/5 of the canvas height wide; e.g. canvas 1920x1080
         // gives width 864 and x (1920 - 864 + 40) / 2 = 548.
-        leaderboardScreenshotPosition = new Vector2((canvas.sizeDelta.x - canvas.sizeDelta.y * 1f / 5f * 4f + 40) / 2, leaderBoard.anchoredPosition.y);
+        leaderboardScreenshotPosition = new Vector2((canvas.sizeDelta.x - canvas.sizeDelta.y / 5f * 4f + 40) / 2, leaderBoard.anchoredPosition.y);
         playerboardFirstPosition = playerBoard.anchoredPosition;
         // Same centring as the leaderboard, with an offset of 53 instead of 40.
-        playerboardScreenshotPosition = new Vector2((canvas.sizeDelta.x - canvas.sizeDelta.y * 1f / 5f * 4f + 53) / 2, playerBoard.anchoredPosition.y);
+        playerboardScreenshotPosition = new Vector2((canvas.sizeDelta.x - canvas.sizeDelta.y / 5f * 4f + 53) / 2, playerBoard.anchoredPosition.y);
         // Preview width is 4/5 of the canvas height, matching the board offsets above.
-        tempScreenshotParent.sizeDelta = new Vector2(canvas.sizeDelta.y * 1f / 5f * 4f, 0);
+        tempScreenshotParent.sizeDelta = new Vector2(canvas.sizeDelta.y / 5f * 4f, 0);
     }
 
     void Update()

@@ -159,11 +159,8 @@ public class Human : MonoBehaviour {
     #region Temp Values
 
     Vector3 tempCursorPosition;
-    Vector3 tempPos;
     Vector3 tempHeadScale;
     Vector3 tempHammerScale;
-    Vector3 tempPosition;
-    float tempRadius;
 
     #endregion
 
@@ -370,7 +367,7 @@ public class Human : MonoBehaviour {
                 hammerAnimation.Skeleton.SetSkin(equippedSkin.hammerSkinName);
 
                 headAnimation.Skeleton.SetSlotsToSetupPose();
-                hammerAnimation.Skeleton.SetSlotsToSetupPose();;
+                hammerAnimation.Skeleton.SetSlotsToSetupPose();
 
                 // The default skin takes its colours from the palettes indexed by colorId. Other
                 // skins carry their own colours.
@@ -1294,7 +1291,6 @@ public class Human : MonoBehaviour {
             // 3000 gives 7. Above 3000 the count is fixed at 8.
             numberOfPieces = 1 + (score / 500); // [1,2,3,4,5,6,7,8]
         }
-        pieceList = null;
         pieceList = new GameObject[numberOfPieces];
 
         // Integer division: 100 / (n + 1). For example, 3 pieces give 25°.
@@ -1348,7 +1344,7 @@ public class Human : MonoBehaviour {
         // target, or at once if the fighter leaves the arena bounds.
         while(Vector3.Distance(transform.position, targetPosition) > 1f) {
 
-            if(isHitBorder()) {
+            if(IsHitBorder()) {
                 break;
             }
 
@@ -1366,21 +1362,5 @@ public class Human : MonoBehaviour {
 
         hammerAnimator.enabled = true;
         hammerAnimation.timeScale = 1f;
-    }
-
-    private bool isHitBorder() {
-        if(transform.position.x < GameManager.Instance.min_x_position) {
-            return true;
-        }
-        if(transform.position.x > GameManager.Instance.max_x_position) {
-            return true;
-        }
-        if(transform.position.y < GameManager.Instance.min_y_position) {
-            return true;
-        }
-        if(transform.position.y > GameManager.Instance.max_y_position) {
-            return true;
-        }
-        return false;
     }
 }

@@ -305,9 +305,7 @@ public class Mole : MonoBehaviour {
         hitText.text = "x" + hitCount; 
         hitTextObject.SetActive(true);
         
-        tweener = DOTween.To(() => hitText.fontSize, x => hitText.fontSize = x, 60, 0.7f).SetEase(Ease.OutBounce).OnComplete(() => {
-
-        });
+        tweener = DOTween.To(() => hitText.fontSize, x => hitText.fontSize = x, 60, 0.7f).SetEase(Ease.OutBounce);
     }
 
     private void CheckBoundries() {
@@ -346,7 +344,6 @@ public class Mole : MonoBehaviour {
     public void DivideIntoPieces(Vector3 divideDirection) {
         // The integer Range excludes its upper bound, so this gives 6 or 7.
         numberOfPieces = UnityEngine.Random.Range(6, 8);
-        pieceList = null;
         pieceList = new GameObject[numberOfPieces];
         // Integer division: 7 pieces give 180/8 = 22. Pieces spread by alternating sign, 0, -22,
         // +44, -66...

@@ -368,11 +368,11 @@ public class GameManager : MonoBehaviour {
 		UIManager.Instance.OpenedPanel += PanelOpened;
 
 		//Resources load
-		TextAsset names = Resources.Load <TextAsset> ("nickNames");
+		TextAsset nickNames = Resources.Load <TextAsset> ("nickNames");
 
 		// Each non-empty line of the nickNames resource becomes one bot name. Both \r and \n are
 		// split on, so CRLF files give no empty entries.
-		string[] linesArray = names.text.Split (new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+		string[] linesArray = nickNames.text.Split (new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
 
 		for (int i = 0; i < linesArray.Length; i++) {
 			pNames.Add (linesArray [i]);

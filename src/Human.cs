@@ -107,7 +107,7 @@ public class Human : MonoBehaviour {
     float initialHeadAnimTime;
 
     int tryCount;
-    int tempHitCount;
+    int comboHitCount;
     int colorId;
 
     bool canSpawn;
@@ -570,7 +570,7 @@ public class Human : MonoBehaviour {
                 // When the combo window runs out, the kill chain starts over at zero.
                 if(comboTimer <= 0f) {
                     comboTimer = 0f;
-                    tempHitCount = 0;
+                    comboHitCount = 0;
                 }
             }
         }
@@ -764,7 +764,7 @@ public class Human : MonoBehaviour {
         score = 0;
 
         comboTimer = 0f;
-        tempHitCount = 0;
+        comboHitCount = 0;
 
         boostPoint = 10f;
 
@@ -952,20 +952,20 @@ public class Human : MonoBehaviour {
 
         if(killScore) {
             // Only kills extend the combo. Each kill restarts the window at initialComboTimer.
-            tempHitCount++;
+            comboHitCount++;
             comboTimer = GameManager.Instance.initialComboTimer;
 
-            if(pController != null && tempHitCount > 1) {
-                if(tempHitCount > pController.maxComboCount) {
-                    pController.maxComboCount = tempHitCount;
-                    GameManager.Instance.playerMaxCombo = tempHitCount;
-                    GameManager.Instance.playerboardComboText.text = tempHitCount.ToString();
+            if(pController != null && comboHitCount > 1) {
+                if(comboHitCount > pController.maxComboCount) {
+                    pController.maxComboCount = comboHitCount;
+                    GameManager.Instance.playerMaxCombo = comboHitCount;
+                    GameManager.Instance.playerboardComboText.text = comboHitCount.ToString();
                 }
 
                 // From the second chained kill on, the player gets 10 points per chain step, so
                 // the 3rd kill adds 30.
-                score += 10 * tempHitCount;
-                UIManager.Instance.gamePanel.ComboIndicatorAnim(tempHitCount);
+                score += 10 * comboHitCount;
+                UIManager.Instance.gamePanel.ComboIndicatorAnim(comboHitCount);
             }
         }
 
@@ -975,14 +975,14 @@ public class Human : MonoBehaviour {
                 SaveManager.Instance.AddTotalKillCount(1);
 
                 // The popup shows the chain bonus capped at 10*20 = 200. The score below adds
-                // (tempHitCount - 1) * 20 without that cap.
-                if(tempHitCount > 10) {
+                // (comboHitCount - 1) * 20 without that cap.
+                if(comboHitCount > 10) {
                     bonusScoreText.text = "+" + (int)(enemySize * 75 + 10 * 20);
                 }
                 else {
-                    bonusScoreText.text = "+" + (int)(enemySize * 75 + ((tempHitCount - 1) * 20));
+                    bonusScoreText.text = "+" + (int)(enemySize * 75 + ((comboHitCount - 1) * 20));
                 }
-                score += (tempHitCount - 1) * 20;
+                score += (comboHitCount - 1) * 20;
                 if(bonusScoreTextRoutine != null) {
                     StopCoroutine(bonusScoreTextRoutine);
                 }

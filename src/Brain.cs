@@ -65,7 +65,6 @@ public class Brain : MonoBehaviour
         turningBack = false;
         isRotating = false;
         state = AIState.Idle;
-        turningBack = false;
         lastDirection = Vector2.up;
         cross = Vector3.zero;
         velocity = Vector2.zero;
